@@ -1,0 +1,7 @@
+namespace TripUpload.Interfaces
+{
+    public interface IAndroidMethods
+    {
+        void CloseApp();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+namespace TripUpload.PlatformSpecific
+{
+    public interface IAppUpdate
+    {
+        bool UpdateCapable { get; }
+        string GetPackageName();
+        int GetPackageVersion();
+        void DoUpdate(Byte[] abytApk);
+    }
+}

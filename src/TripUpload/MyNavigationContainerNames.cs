@@ -1,0 +1,7 @@
+namespace TripUpload
+{
+    public class MyNavigationContainerNames
+    {
+        public const string MainContainer = "MainContainer";
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms.Xaml;
+using TripUpload;
+
+namespace TripUpload.Views
+{    
+    [XamlCompilation(XamlCompilationOptions.Compile)]    
+    public partial class DownloadPage : BaseDownloadPage
+    {
+        public DownloadPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
