@@ -301,6 +301,8 @@ namespace TripUpload.ViewModels
                     {
                         TripCatch objNewTripCatch = new TripCatch()
                         {
+                            TripCatchID = Guid.NewGuid(),
+                            TripCatchCreated = DateTime.Now,
                             ProductDescription = objProduct.ProductDescription,
                             TripJournalID = gTripJournalID
                         };

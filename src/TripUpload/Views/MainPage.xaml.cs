@@ -23,7 +23,7 @@ namespace TripUpload.Views
 
         public MainPageModel ViewModel => (MainPageModel)BindingContext;
 
-        async void PckVessel_SelectedIndexChanged(Picker sender, EventArgs e)
+        async void PckVessel_SelectedIndexChanged(object sender, EventArgs e)
         {
             await ViewModel.SelectVessel();
         }
@@ -31,7 +31,7 @@ namespace TripUpload.Views
         {
             ViewModel.IsCommitted = false;
         }
-        void DgTripCatch_CurrentCellEndEdit(SfDataGrid sender, GridCurrentCellEndEditEventArgs e)
+        void DgTripCatch_CurrentCellEndEdit(object sender, GridCurrentCellEndEditEventArgs e)
         {
             ViewModel.IsCommitted = false;
         }

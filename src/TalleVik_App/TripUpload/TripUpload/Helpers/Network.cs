@@ -10,7 +10,7 @@ namespace TripUpload.Helpers
         {
             try
             {
-                HttpWebRequest req = (HttpWebRequest)WebRequest.Create("https://www.google.com.au/");
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(Environment.GetEnvironmentVariable("TRIPUPLOAD_CONNECTION_CHECK_URL") ?? "https://www.google.com.au/");
                 req.Timeout = 5000;   //5 Seconds timeout
                 req.Credentials = CredentialCache.DefaultNetworkCredentials;
                 HttpWebResponse resp = (HttpWebResponse)await req.GetResponseAsync();
