@@ -43,12 +43,21 @@ namespace TripUpload.Host
 
         public void Run()
         {
-            Start();
-            string strLine;
-            while (!m_blnClosed && (strLine = m_trInput.ReadLine()) != null)
+            var scOld = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
+            try
             {
-                Execute(strLine.Trim());
-                Settle();
+                Start();
+                string strLine;
+                while (!m_blnClosed && (strLine = m_trInput.ReadLine()) != null)
+                {
+                    Execute(strLine.Trim());
+                    Settle();
+                }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(scOld);
             }
         }
 
@@ -70,12 +79,12 @@ namespace TripUpload.Host
             Settle();
         }
 
-        // Waits until an alert is open or nothing in the app has changed for a short while.
+        // Waits until an alert is open, or no started work is pending and nothing in the app has changed for a short while.
         public void Settle()
         {
             var swWatch = Stopwatch.StartNew();
             while (m_tcsAlert == null && !m_blnClosed && swWatch.Elapsed.TotalSeconds < 60
-                && Environment.TickCount64 - Application.LastChange < SettleMilliseconds)
+                && (MainThreadContext.Pending > 0 || Environment.TickCount64 - Application.LastChange < SettleMilliseconds))
             {
                 Thread.Sleep(20);
             }
@@ -269,6 +278,43 @@ namespace TripUpload.Host
                         break;
                 }
             }
+        }
+
+        // The app's main thread as far as pending work goes: counts the async void methods started on it (commands,
+        // event handlers) and the continuations posted to it, which run on the thread pool.
+        class MainThreadContext : SynchronizationContext
+        {
+            static int ms_intPending;
+
+            public static int Pending => Volatile.Read(ref ms_intPending);
+
+            public override void OperationStarted() => Interlocked.Increment(ref ms_intPending);
+
+            public override void OperationCompleted()
+            {
+                Application.Touch();
+                Interlocked.Decrement(ref ms_intPending);
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                OperationStarted();
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    SetSynchronizationContext(this);
+                    try
+                    {
+                        d(state);
+                    }
+                    finally
+                    {
+                        SetSynchronizationContext(null);
+                        OperationCompleted();
+                    }
+                });
+            }
+
+            public override SynchronizationContext CreateCopy() => this;
         }
 
         // The platform services that the Android head registers.

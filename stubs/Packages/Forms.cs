@@ -641,8 +641,6 @@ namespace Xamarin.Forms
             Disappearing?.Invoke(this, EventArgs.Empty);
         }
 
-        public bool SendBackButtonPressed() => OnBackButtonPressed();
-
         public Task DisplayAlert(string strTitle, string strMessage, string strCancel)
         {
             return Application.ShowAlert(strTitle, strMessage, null, strCancel);

@@ -68,14 +68,10 @@ namespace Syncfusion.SfDataGrid.XForms
 
     public class GridCurrentCellBeginEditEventArgs : EventArgs
     {
-        public int RowIndex { get; set; }
-        public GridColumn Column { get; set; }
     }
 
     public class GridCurrentCellEndEditEventArgs : EventArgs
     {
-        public object OldValue { get; set; }
-        public object NewValue { get; set; }
     }
 
     public class GridTappedEventArgs : EventArgs
@@ -121,7 +117,7 @@ namespace Syncfusion.SfDataGrid.XForms
             m_objEditRow = Rows[intRowIndex - 1];
             m_gcEditColumn = gcColumn;
             EditorText = Convert.ToString(CellValue(m_objEditRow, gcColumn), CultureInfo.InvariantCulture);
-            CurrentCellBeginEdit?.Invoke(this, new GridCurrentCellBeginEditEventArgs { RowIndex = intRowIndex, Column = gcColumn });
+            CurrentCellBeginEdit?.Invoke(this, new GridCurrentCellBeginEditEventArgs());
             (m_objEditRow as IEditableObject)?.BeginEdit();
             return true;
         }
@@ -138,7 +134,6 @@ namespace Syncfusion.SfDataGrid.XForms
             }
             m_objEditRow = null;
             var piCell = objRow.GetType().GetProperty(m_gcEditColumn.MappingName);
-            object objOld = piCell.GetValue(objRow);
             object objNew = EditorText;
             if (m_gcEditColumn is GridNumericColumn gncColumn && !string.IsNullOrWhiteSpace(EditorText))
             {
@@ -154,7 +149,7 @@ namespace Syncfusion.SfDataGrid.XForms
                 objNew = null;
             }
             piCell.SetValue(objRow, BindableObject.ChangeType(objNew, piCell.PropertyType));
-            CurrentCellEndEdit?.Invoke(this, new GridCurrentCellEndEditEventArgs { OldValue = objOld, NewValue = objNew });
+            CurrentCellEndEdit?.Invoke(this, new GridCurrentCellEndEditEventArgs());
             (objRow as IEditableObject)?.EndEdit();
         }
     }
