@@ -17,7 +17,7 @@ namespace TripUpload.Host
 {
     public class Host
     {
-        const int SettleMilliseconds = 800;
+        const int SettleMilliseconds = 1000;
         static readonly AndroidHead ms_objHead = new AndroidHead();
 
         readonly TextReader m_trInput;
@@ -79,12 +79,14 @@ namespace TripUpload.Host
             Settle();
         }
 
-        // Waits until an alert is open, or no started work is pending and nothing in the app has changed for a short while.
+        // Waits until an alert is open, or no started or queued work is pending and nothing in the app has changed for a
+        // short while.
         public void Settle()
         {
             var swWatch = Stopwatch.StartNew();
             while (m_tcsAlert == null && !m_blnClosed && swWatch.Elapsed.TotalSeconds < 60
-                && (MainThreadContext.Pending > 0 || Environment.TickCount64 - Application.LastChange < SettleMilliseconds))
+                && (MainThreadContext.Pending > 0 || ThreadPool.PendingWorkItemCount > 0
+                    || Environment.TickCount64 - Application.LastChange < SettleMilliseconds))
             {
                 Thread.Sleep(20);
             }
