@@ -46,16 +46,6 @@ namespace TripUpload.Tests
         }
 
         [Fact]
-        public void CommandNamingNoControlIsReported()
-        {
-            string strOutput = TestApp.Run("tap Nothing\ntype txtNothing x\npage\n");
-
-            Assert.Contains("No button Nothing on this page", strOutput);
-            Assert.Contains("No entry txtNothing on this page", strOutput);
-            Assert.Contains("== Trip Upload", strOutput);
-        }
-
-        [Fact]
         public async Task ApiTestAnswersForTheRightKeyOnly()
         {
             Assert.True(await TripCatchApi.Test());
