@@ -134,8 +134,8 @@ namespace Syncfusion.SfDataGrid.XForms
             }
             m_objEditRow = null;
             var piCell = objRow.GetType().GetProperty(m_gcEditColumn.MappingName);
-            object objNew = EditorText;
-            if (m_gcEditColumn is GridNumericColumn gncColumn && !string.IsNullOrWhiteSpace(EditorText))
+            object objNew = string.IsNullOrWhiteSpace(EditorText) ? null : EditorText;
+            if (objNew != null && m_gcEditColumn is GridNumericColumn gncColumn)
             {
                 if (!decimal.TryParse(EditorText, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal decValue))
                 {
@@ -143,10 +143,6 @@ namespace Syncfusion.SfDataGrid.XForms
                     return;
                 }
                 objNew = (double)decValue > gncColumn.MaxValue ? (decimal)gncColumn.MaxValue : decValue;
-            }
-            else if (string.IsNullOrWhiteSpace(EditorText))
-            {
-                objNew = null;
             }
             piCell.SetValue(objRow, BindableObject.ChangeType(objNew, piCell.PropertyType));
             CurrentCellEndEdit?.Invoke(this, new GridCurrentCellEndEditEventArgs());
