@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using TripUpload.Models;
 using TripUpload.ViewModels;
+using Xamarin.Forms;
 using Xunit;
 
 namespace TripUpload.Tests
@@ -101,6 +102,12 @@ namespace TripUpload.Tests
             Assert.Equal(17, objSums.TripCatchDayTotal);
             Assert.Equal("TOTAL KG", objModel.TotalsList[1].ProductDescription);
             Assert.Equal(17 * 25 + 17, objModel.TotalsList[1].TripCatchDayTotal);
+
+            // A view bound to the sums row shows the total recalculated after an edit.
+            var lblTotal = new Label { BindingContext = objSums };
+            lblTotal.SetBinding("Text", new Binding("TripCatchDayTotal"));
+            objSums.TripCatchDay3 = 3;
+            Assert.Equal("20", lblTotal.Text);
         }
     }
 }

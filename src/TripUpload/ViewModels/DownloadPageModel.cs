@@ -109,7 +109,7 @@ namespace TripUpload.ViewModels
             }
             catch (Exception e)
             {
-                await CoreMethods.DisplayAlert("Error", e.Message, "OK");
+                Device.BeginInvokeOnMainThread(async () => await CoreMethods.DisplayAlert("Error", e.Message, "OK"));
                 SyncStatus = "Error. Please try again!";
             }
             finally

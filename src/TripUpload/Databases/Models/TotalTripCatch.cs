@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace TripUpload.Databases.Models
 {
-    public class TotalTripCatch
+    public class TotalTripCatch : INotifyPropertyChanged
     {
         Decimal? m_decTripCatchDay1;
         Decimal? m_decTripCatchDay2;

@@ -154,12 +154,12 @@ namespace TripUpload.Updating
 														int intByteChunk = await sStream.ReadAsync(abytOutput, intReceivedBytes,
 																		Math.Min(abytOutput.Length - intReceivedBytes, UpdateClient.STREAM_CHUNK_SIZE));
 
-														//end of data
+														//connection closed before all the bytes arrived
 														if (intByteChunk == 0)
 														{
 																DownloadProgress?.Invoke(this, new DownloadProgressEventArgs(intReceivedBytes, intTotalBytes));
 																await Task.Yield();
-																break;
+																throw new EndOfStreamException();
 														}
 
 														intReceivedBytes += intByteChunk;
@@ -403,7 +403,7 @@ namespace TripUpload.Updating
 												m_lblStatus.Text = "Downloading update...";
 										});
 
-										byte[] abytUpdate = await m_ucClient.DownloadUpdate(PackageName);
+										byte[] abytUpdate = await m_ucClient.DownloadUpdate(PackageName) ?? throw new WebException("Download failed");
 
 										Device.BeginInvokeOnMainThread(() =>
 										{
