@@ -49,7 +49,7 @@ namespace TripUpload.Updating
 						public event DownloadProgressEventHandler DownloadProgress;
 
 						const int STREAM_CHUNK_SIZE = 4096;
-						static readonly string UPDATE_URL = Environment.GetEnvironmentVariable("TRIPUPLOAD_UPDATE_URL") ?? @"http://updates.example/AndroidUpdate/";
+						static readonly string UPDATE_URL = Environment.GetEnvironmentVariable("TRIPUPLOAD_UPDATE_URL") ?? @"https://updates.example/AndroidUpdate/";
 
 						public async Task<bool> CheckUpdate(string strPackageName, int intVersion)
 						{
