@@ -163,73 +163,38 @@ namespace TripUpload.Databases.Models
         }
         public Decimal? CalcTotal()
         {
-            Decimal dec;
-
-            dec = 0L;
-            TripCatchDayTotal = dec;
+            TripCatchDayTotal = 0;
             if (TripCatchDay1.HasValue)
             {
-                Decimal? TripCatchDayTotal = this.TripCatchDayTotal;
-                dec = TripCatchDay1.Value;
-                this.TripCatchDayTotal = TripCatchDayTotal.HasValue ?
-                    new Decimal?(TripCatchDayTotal.GetValueOrDefault() + dec) :
-                    null;
+                TripCatchDayTotal = TripCatchDayTotal + TripCatchDay1.Value;
             }
             if (TripCatchDay2.HasValue)
             {
-                Decimal? TripCatchDayTotal = this.TripCatchDayTotal;
-                dec = TripCatchDay2.Value;
-                this.TripCatchDayTotal = TripCatchDayTotal.HasValue ?
-                    new Decimal?(TripCatchDayTotal.GetValueOrDefault() + dec) :
-                    null;
+                TripCatchDayTotal = TripCatchDayTotal + TripCatchDay2.Value;
             }
             if (TripCatchDay3.HasValue)
             {
-                Decimal? TripCatchDayTotal = this.TripCatchDayTotal;
-                dec = TripCatchDay3.Value;
-                this.TripCatchDayTotal = TripCatchDayTotal.HasValue ?
-                    new Decimal?(TripCatchDayTotal.GetValueOrDefault() + dec) :
-                    null;
+                TripCatchDayTotal = TripCatchDayTotal + TripCatchDay3.Value;
             }
             if (TripCatchDay4.HasValue)
             {
-                Decimal? TripCatchDayTotal = this.TripCatchDayTotal;
-                dec = TripCatchDay4.Value;
-                this.TripCatchDayTotal = TripCatchDayTotal.HasValue ?
-                    new Decimal?(TripCatchDayTotal.GetValueOrDefault() + dec) :
-                    null;
+                TripCatchDayTotal = TripCatchDayTotal + TripCatchDay4.Value;
             }
             if (TripCatchDay5.HasValue)
             {
-                Decimal? TripCatchDayTotal = this.TripCatchDayTotal;
-                dec = TripCatchDay5.Value;
-                this.TripCatchDayTotal = TripCatchDayTotal.HasValue ?
-                    new Decimal?(TripCatchDayTotal.GetValueOrDefault() + dec) :
-                    null;
+                TripCatchDayTotal = TripCatchDayTotal + TripCatchDay5.Value;
             }
             if (TripCatchDay6.HasValue)
             {
-                Decimal? TripCatchDayTotal = this.TripCatchDayTotal;
-                dec = TripCatchDay6.Value;
-                this.TripCatchDayTotal = TripCatchDayTotal.HasValue ?
-                    new Decimal?(TripCatchDayTotal.GetValueOrDefault() + dec) :
-                    null;
+                TripCatchDayTotal = TripCatchDayTotal + TripCatchDay6.Value;
             }
             if (TripCatchDay7.HasValue)
             {
-                Decimal? TripCatchDayTotal = this.TripCatchDayTotal;
-                dec = TripCatchDay7.Value;
-                this.TripCatchDayTotal = TripCatchDayTotal.HasValue ?
-                    new Decimal?(TripCatchDayTotal.GetValueOrDefault() + dec) :
-                    null;
+                TripCatchDayTotal = TripCatchDayTotal + TripCatchDay7.Value;
             }
             if (TripCatchDay8.HasValue)
             {
-                Decimal? TripCatchDayTotal = this.TripCatchDayTotal;
-                dec = TripCatchDay8.Value;
-                this.TripCatchDayTotal = TripCatchDayTotal.HasValue ?
-                    new Decimal?(TripCatchDayTotal.GetValueOrDefault() + dec) :
-                    null;
+                TripCatchDayTotal = TripCatchDayTotal + TripCatchDay8.Value;
             }
             return TripCatchDayTotal;
         }
@@ -257,15 +222,15 @@ namespace TripUpload.Databases.Models
         }
         protected Dictionary<string, object> BackUp()
         {
-            var dixit = new Dictionary<string, object>();
+            var dicValues = new Dictionary<string, object>();
             foreach (PropertyInfo propertyInfo in GetType().GetTypeInfo().DeclaredProperties)
             {
                 if (propertyInfo.CanWrite)
                 {
-                    dixit.Add(propertyInfo.Name, propertyInfo.GetValue(this));
+                    dicValues.Add(propertyInfo.Name, propertyInfo.GetValue(this));
                 }
             }
-            return dixit;
+            return dicValues;
         }
     }
 }
