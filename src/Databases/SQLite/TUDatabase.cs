@@ -110,16 +110,14 @@ namespace TripUpload.Databases.SQLite
         public async Task<TripJournal> GetTripJournal(
             int intVesselID)
         {
-            var journals = await m_dbSQLite.FindAsync<TripJournal>(i =>
+            return await m_dbSQLite.FindAsync<TripJournal>(i =>
                 i.VesselID == intVesselID);
-            return journals;
         }
         public async Task<TripJournal> GetTripJournal(
             Guid gJournalID)
         {
-            var journals = await m_dbSQLite.FindAsync<TripJournal>(i =>
+            return await m_dbSQLite.FindAsync<TripJournal>(i =>
                 i.TripJournalID == gJournalID);
-            return journals;
         }
         public async Task<int> InsertTripJournal(
             TripJournal objTripJournal)
