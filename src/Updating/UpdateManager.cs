@@ -96,9 +96,9 @@ namespace TripUpload.Updating
 								if (apParams != null && apParams.Length > 0)
 								{
 										List<string> alsQueries = new List<string>();
-										foreach (var Param in apParams)
+										foreach (var objParam in apParams)
 										{
-												alsQueries.Add(Param.AsQuery());
+												alsQueries.Add(objParam.AsQuery());
 										}
 
 										uriQuery = new Uri(strUriQuery + "?" + string.Join("&", alsQueries));
@@ -131,9 +131,9 @@ namespace TripUpload.Updating
 								if (apParams != null && apParams.Length > 0)
 								{
 										List<string> alsQueries = new List<string>();
-										foreach (var Param in apParams)
+										foreach (var objParam in apParams)
 										{
-												alsQueries.Add(Param.AsQuery());
+												alsQueries.Add(objParam.AsQuery());
 										}
 
 										uriQuery = new Uri(strUriQuery + "?" + string.Join("&", alsQueries));
